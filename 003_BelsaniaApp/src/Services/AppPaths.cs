@@ -1,0 +1,15 @@
+namespace Belsania.App.Services;
+
+/// <summary>
+/// Where the app keeps its data. <c>DataDirectory</c> is the old app's
+/// <c>ENV\Belsania</c>: the per-branch databases, the logs and export folders,
+/// the CSV archive and the log sync's <c>NumberOfLogs.cfg</c> state.
+///
+/// The configuration (<c>Belsania.ini</c>, connection settings) lives per user
+/// under <c>AppData</c> and is not this class's business. See
+/// <c>docs/21-target-architecture.md</c> for why the two differ.
+/// </summary>
+/// <remarks>
+/// A framework-agnostic equivalent of the old app's <c>Services.AppPaths</c>.
+/// </remarks>
+public sealed record AppPaths(string DataDirectory);
