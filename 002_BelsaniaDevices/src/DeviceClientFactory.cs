@@ -27,23 +27,23 @@ public sealed class DeviceClientFactory : IDeviceClientFactory
     public DeviceClientFactory(ILoggerFactory loggerFactory) => _loggerFactory = loggerFactory;
 
     /// <summary>
-    /// Throws DeviceException in a 64-bit process or for an unmapped family, and the bitness check
-    /// runs first.
+    /// Throws DeviceException in a 64-bit Windows process or for an unmapped family, and the bitness
+    /// check runs first.
     /// </summary>
     public IDeviceClient Create(DeviceConfig config)
     {
-        // The drivers are 32-bit. A 64-bit host can't load them, so fail up-front with a
-        // message that names the fix, not a late crash.
-        if (Environment.Is64BitProcess)
+        // The Windows drivers are 32-bit. A 64-bit Windows host can't load them, so fail up-front
+        // with a message that names the fix, not a late crash.
+        if (OperatingSystem.IsWindows() && Environment.Is64BitProcess)
             throw new DeviceException(
                 "The device drivers are 32-bit. Run the x86 build of the app.");
 
         // Driver and enrollment backend always travel together — never mix families.
         var (api, enrollment) = config.ModelInfo.Family switch
         {
-            DriverFamily.ST => _st,
-            DriverFamily.FK => _fk,
-            DriverFamily.FK_F21 => _fkF21,
+            DriverFamily.St => _st,
+            DriverFamily.Fk => _fk,
+            DriverFamily.FkF21 => _fkF21,
             _ => throw new DeviceException($"No driver for {config.ModelInfo.Family}.")
         };
         return new NativeDeviceClient(

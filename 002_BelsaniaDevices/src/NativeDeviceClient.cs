@@ -66,8 +66,8 @@ internal sealed class NativeDeviceClient : IDeviceClient
                     Config.Port,
                     Config.TimeoutMs,
                     protocol: 0,
-                    key: Config.Password,
-                    licenseCode: licenseCode),
+                    password: Config.Password,
+                    license: licenseCode),
                 ConnectionType.Usb => _api.ConnectUsb(Config.MachineNumber, licenseCode),
                 ConnectionType.Serial => _api.ConnectComm(
                     Config.MachineNumber,
@@ -82,7 +82,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
         {
             // A missing native library surfaces as a DeviceException, so callers need to handle
             // only one exception type.
-            throw new DeviceException($"Device driver DLL not found: {ex.Message}", innerException: ex);
+            throw new DeviceException($"Device driver DLL not found: {ex.Message}", inner: ex);
         }
 
         // A positive result is the connection handle. Zero or a negative value is an error code.
@@ -130,7 +130,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
         // and the last Dispose re-enables it.
         if (_lockDepth == 0)
         {
-            Check(_api.EnableDevice(_handle, enabled: false), "lock the device");
+            Check(_api.EnableDevice(_handle, enable: false), "lock the device");
         }
 
         _lockDepth++;
@@ -158,7 +158,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
             var loadResult = _api.LoadGeneralLogData(_handle, newOnly);
             // An empty log store, or the end of data, is reported through these codes rather than
             // as success. It is treated as no logs instead of an error.
-            if (loadResult is NativeApi.RuNoDataOrEndData or NativeApi.RuGetDataError)
+            if (loadResult is SdkResult.DataArrayEnd or SdkResult.DataArrayNone)
             {
                 return [];
             }
@@ -173,7 +173,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
                 var result = _api.ReadNextLog(_handle, out var raw);
                 // The same two codes end the read loop. Any other failure throws through Check,
                 // after the Lock scope has re-enabled the device.
-                if (result is NativeApi.RuGetDataError or NativeApi.RuNoDataOrEndData)
+                if (result is SdkResult.DataArrayNone or SdkResult.DataArrayEnd)
                 {
                     break;
                 }
@@ -221,7 +221,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
     /// </summary>
     private void Check(int result, string action)
     {
-        if (result != NativeApi.RuSuccess)
+        if (result != SdkResult.Success)
         {
             throw new DeviceException(
                 $"Could not {action} on {Config.Name}: {SdkResult.Describe(result)}.",
@@ -252,8 +252,8 @@ internal sealed class NativeDeviceClient : IDeviceClient
     {
         // Failure to re-enable is only logged, because this runs from Dispose and Disconnect,
         // where throwing would hide the original outcome.
-        var result = _api.EnableDevice(_handle, enabled: true);
-        if (result != NativeApi.RuSuccess)
+        var result = _api.EnableDevice(_handle, enable: true);
+        if (result != SdkResult.Success)
         {
             _logger.LogWarning(
                 "Could not unlock {Device}: {Error}",
@@ -284,7 +284,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
         }
         catch (SocketException ex)
         {
-            throw new DeviceException($"Could not resolve host name '{host}': {ex.Message}", innerException: ex);
+            throw new DeviceException($"Could not resolve host name '{host}': {ex.Message}", inner: ex);
         }
     }
 
@@ -350,16 +350,16 @@ internal sealed class NativeDeviceClient : IDeviceClient
                 }
 
                 // Names live in a separate store, not in the template.
-                if (_enrollment.GetUserName(_handle, enrollId, out var name) == NativeApi.RuSuccess)
+                if (_enrollment.GetUserName(_handle, enrollId, out var name) == SdkResult.Success)
                 {
                     user.Name = name;
                 }
 
                 // On TETRA devices the photo is not always listed with the
                 // user's slots, so ask for it directly when none was read.
-                if (family == DriverFamily.UpekTetra &&
+                if (family == DriverFamily.St &&
                     !user.Credentials.Any(c => c.Credential.Kind == CredentialKind.Photo) &&
-                    _enrollment.GetPhoto(_handle, enrollId, out var photo) == NativeApi.RuSuccess &&
+                    _enrollment.GetPhoto(_handle, enrollId, out var photo) == SdkResult.Success &&
                     photo.Length > 0)
                 {
                     user.Credentials.Add(new EnrolledCredential
@@ -420,7 +420,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
                 if (credential.Credential.Kind == CredentialKind.Photo)
                 {
                     // TETRA devices always take photos; other models only when they support them.
-                    if (family != DriverFamily.UpekTetra && !model.SupportsPhoto)
+                    if (family != DriverFamily.St && !model.SupportsPhoto)
                     {
                         result.Issues.Add(new EnrollmentIssue(
                             user.EnrollId,
@@ -429,7 +429,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
                     }
 
                     var photoResult = _enrollment.SetPhoto(_handle, user.EnrollId, credential.Data);
-                    if (photoResult == NativeApi.RuSuccess)
+                    if (photoResult == SdkResult.Success)
                     {
                         sent++;
                     }
@@ -470,7 +470,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
                 var writeResult = _enrollment.PutEnrollData(
                     _handle, user.EnrollId, backupNumber, backup, buffer, credential.Password);
 
-                if (writeResult == NativeApi.RuSuccess)
+                if (writeResult == SdkResult.Success)
                 {
                     sent++;
                 }
@@ -488,7 +488,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
             {
                 // Roles beyond User and Admin exist only on TETRA devices;
                 // elsewhere the user is uploaded as an ordinary user.
-                if (family != DriverFamily.UpekTetra && user.Role is not (UserRole.User or UserRole.Admin))
+                if (family != DriverFamily.St && user.Role is not (UserRole.User or UserRole.Admin))
                 {
                     result.Issues.Add(new EnrollmentIssue(
                         user.EnrollId,
@@ -499,7 +499,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
                 if (!string.IsNullOrWhiteSpace(user.Name))
                 {
                     var nameResult = _enrollment.SetUserName(_handle, user.EnrollId, user.Name!);
-                    if (nameResult != NativeApi.RuSuccess)
+                    if (nameResult != SdkResult.Success)
                     {
                         result.Issues.Add(new EnrollmentIssue(
                             user.EnrollId,
@@ -517,7 +517,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
         // throws, so the counts gathered above are lost to the caller even though individual
         // writes may have reached the device.
         var saveResult = _enrollment.SaveEnrollData(_handle);
-        if (saveResult != NativeApi.RuSuccess)
+        if (saveResult != SdkResult.Success)
         {
             throw new DeviceException($"{Config.Name} did not save the uploaded users: {SdkResult.Describe(saveResult)}.", saveResult);
         }
@@ -562,7 +562,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
                 }
 
                 var deleteResult = _enrollment.DeleteUser(_handle, enrollId, backups);
-                if (deleteResult == NativeApi.RuSuccess)
+                if (deleteResult == SdkResult.Success)
                 {
                     result.Users++;
                     result.Credentials += backups.Count;
@@ -597,7 +597,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
         if (_enrollment.PhotoBackupNumber is { } photoSlot && entry.BackupNumber >= photoSlot)
         {
             var photoResult = _enrollment.GetPhoto(_handle, enrollId, out var png);
-            if (photoResult == NativeApi.RuSuccess && png.Length > 0)
+            if (photoResult == SdkResult.Success && png.Length > 0)
             {
                 user.Credentials.Add(new EnrolledCredential
                 {
@@ -642,18 +642,18 @@ internal sealed class NativeDeviceClient : IDeviceClient
         // 10, for example slot 3 becomes slot 13. On success the credential is recorded under the
         // new slot, so a later upload writes it back there. On failure the first error is kept and
         // reported.
-        if (result != NativeApi.RuSuccess && family == DriverFamily.UpekTetra && credential.Kind == CredentialKind.Fingerprint && backupNumber < 10)
+        if (result != SdkResult.Success && family == DriverFamily.St && credential.Kind == CredentialKind.Fingerprint && backupNumber < 10)
         {
             Array.Clear(buffer);
             var generalResult = _enrollment.GetEnrollData(_handle, enrollId, backupNumber + 10, out privilege, buffer, out password);
-            if (generalResult == NativeApi.RuSuccess)
+            if (generalResult == SdkResult.Success)
             {
                 result = generalResult;
                 credential = new Credential(CredentialKind.Fingerprint, backupNumber + 10);
             }
         }
 
-        if (result != NativeApi.RuSuccess)
+        if (result != SdkResult.Success)
         {
             issues.Add(new EnrollmentIssue(enrollId, $"{credential} not read: {SdkResult.Describe(result)}."));
             return;
@@ -677,7 +677,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
         var begin = _enrollment.BeginUserList(_handle);
 
         // No users enrolled is a normal, empty answer.
-        if (begin is NativeApi.RuNoDataOrEndData or NativeApi.RuGetDataError)
+        if (begin is SdkResult.DataArrayEnd or SdkResult.DataArrayNone)
         {
             return entries;
         }
@@ -686,7 +686,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
         while (true)
         {
             var result = _enrollment.NextUser(_handle, out var enrollId, out var backup, out var privilege, out var enabled);
-            if (result is NativeApi.RuNoDataOrEndData or NativeApi.RuGetDataError)
+            if (result is SdkResult.DataArrayEnd or SdkResult.DataArrayNone)
             {
                 break;
             }

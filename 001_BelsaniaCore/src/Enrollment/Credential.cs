@@ -10,8 +10,7 @@ public readonly record struct Credential(CredentialKind Kind, int Index = 0)
     /// </summary>
     public override string ToString() => Kind switch
     {
-        CredentialKind.Card or CredentialKind.Fingerprint1 or CredentialKind.Fingerprint2
-            or CredentialKind.Fingerprint3 => $"{Kind} {Index}",
+        CredentialKind.Card or CredentialKind.Fingerprint => $"{Kind} {Index}",
         _ => Kind.ToString()
     };
 }

@@ -29,7 +29,7 @@ public sealed class HrSettings
     public bool WindowsAuthentication { get; set; } = false;
 
     /// <summary>Which HR database is being fed — see <see cref="HrEngine"/>.</summary>
-    public HrEngine Engine { get; set; } = HrEngine.EmployeeApp;
+    public HrEngine Engine { get; set; } = HrEngine.SqlServer;
 
     /// <summary>Which columns the attendance table takes.</summary>
     public TrTableLayout Layout { get; set; }
@@ -60,7 +60,7 @@ public sealed class HrSettings
 
         // Only the SQL Server engine needs server, database and user; every other engine needs
         // only the Access file.
-        if (Engine == HrEngine.EmployeeApp)
+        if (Engine == HrEngine.SqlServer)
         {
             if (string.IsNullOrWhiteSpace(Server)) problems.Add("SQL Server name is required.");
             if (string.IsNullOrWhiteSpace(Database)) problems.Add("Database name is required.");
@@ -78,7 +78,7 @@ public sealed class HrSettings
     }
 
     /// <summary>
-    /// The Access database file, required when the engine is not <see cref="HrEngine.EmployeeApp"/>.
+    /// The Access database file, required when the engine is not <see cref="HrEngine.SqlServer"/>.
     /// </summary>
     public string AccessFile { get; set; } = string.Empty;
 }

@@ -49,7 +49,7 @@ public static class TrMapping
             Date = log.Timestamp.Date,
             Time = ToMinute(log.Timestamp),
             CardNo = card,
-            Status = device.Connection == ConnectionType.Ip ? device.Host : "",
+            Status = device.Connection == ConnectionType.Network ? device.Host : "",
             UnitNo = machine,
             ReaderNo = machine,
             ContName = device.Model,

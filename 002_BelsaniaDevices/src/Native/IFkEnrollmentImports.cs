@@ -1,6 +1,3 @@
-using Belsania.Core.Domain;
-using Belsania.Core.Ports;
-
 namespace Belsania.Devices.Native;
 
 /// <summary>
