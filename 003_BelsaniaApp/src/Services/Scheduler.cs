@@ -167,7 +167,7 @@ public sealed class Scheduler : IDisposable
                 }
                 break;
 
-            case ScheduleKind.AttendanceDownload:
+            case ScheduleKind.LogDownload:
                 foreach (var device in ReachableDevices())
                 {
                     // Devices are downloaded one after another, and everything waiting is sent
@@ -212,14 +212,14 @@ public sealed class Scheduler : IDisposable
         }
 
         // For example, one failure in three lines gives "1 of 3 step(s) failed" and
-        // PartialSuccess. The "no active devices" line counts as done.
+        // Partial. The "no active devices" line counts as done.
         var failed = lines.Count(l => l.NeedsAttention);
         var summary = failed == 0
             ? $"{lines.Count} step(s) done"
             : $"{failed} of {lines.Count} step(s) failed";
         jobs.Finish(job,
-            failed == 0 ? JobResult.Success :
-            failed == lines.Count ? JobResult.Failed : JobResult.PartialSuccess,
+            failed == 0 ? JobResult.Succeeded :
+            failed == lines.Count ? JobResult.Failed : JobResult.Partial,
             summary);
     }
 
@@ -259,12 +259,12 @@ public sealed class Scheduler : IDisposable
     }
 
     /// <summary>
-    /// Switched-off devices and Csv connections are never included.
+    /// Switched-off devices and USB connections are never included.
     /// </summary>
     private IEnumerable<DeviceConfig> ReachableDevices() =>
         devices.GetAll().Where(d =>
             d.IsActive
-            && d.Connection != ConnectionType.Csv);
+            && d.Connection != ConnectionType.Usb);
 
     private void UpdateSummary()
     {

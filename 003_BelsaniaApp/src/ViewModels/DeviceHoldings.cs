@@ -23,7 +23,7 @@ public sealed record DeviceHoldings(
             ? new DeviceHoldings(
                 device,
                 Fingerprints: CountTemplates(held, CredentialKind.Fingerprint),
-                Face: Has(held, CredentialKind.Face, CredentialKind.DualFace),
+                Face: Has(held, CredentialKind.Face, CredentialKind.VisibleFace),
                 Card: Has(held, CredentialKind.Card),
                 Password: Has(held, CredentialKind.Password),
                 Photo: Has(held, CredentialKind.Photo))
