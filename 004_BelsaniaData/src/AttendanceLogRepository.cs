@@ -55,15 +55,26 @@ public sealed class AttendanceLogRepository(AppPaths paths)
 
     public void SetHrStatus(long id, HrStatus status) => Set("hr_status", id, (int)status);
 
-    public int CountWebWaiting(WebScope scope) => WaitingForWeb(scope).Count;
+    public int CountWebWaiting(WebScope scope)
+    {
+        var (where, values) = WebWaiting(scope);
+        using var db = Open(paths);
+        return Convert.ToInt32(Command(db, $"SELECT COUNT(*) FROM logs WHERE {where}", values).ExecuteScalar());
+    }
 
     /// <summary>Logs of the scope's sources, from its start, not yet taken by HR Web.</summary>
     public IReadOnlyList<StoredLog> WaitingForWeb(WebScope scope)
     {
-        // The sources are a handful of enum numbers; each goes in as its own parameter.
+        var (where, values) = WebWaiting(scope);
+        return Query(where, values);
+    }
+
+    private static (string Where, (string, object?)[] Values) WebWaiting(WebScope scope)
+    {
+        // The sources are a handful of enum numbers; each goes in as its own parameter. No
+        // source matches nothing.
         var sources = scope.Sources.Select((s, i) => ($"@s{i}", (object?)(int)s)).ToList();
-        if (sources.Count == 0) return [];
-        return Query($"hr_web_status IN (@notSent, @failed) AND timestamp >= @from AND source IN ({string.Join(", ", sources.Select(s => s.Item1))})",
+        return ($"hr_web_status IN (@notSent, @failed) AND timestamp >= @from AND source IN ({string.Join(", ", sources.Select(s => s.Item1).DefaultIfEmpty("NULL"))})",
             [("@notSent", (int)HrWebStatus.NotSent), ("@failed", (int)HrWebStatus.Failed), ("@from", scope.From), .. sources]);
     }
 

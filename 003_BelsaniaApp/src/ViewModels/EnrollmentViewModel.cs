@@ -40,9 +40,7 @@ public partial class EnrollmentViewModel : PageViewModel
 
     public override Task ActivateAsync()
     {
-        Devices.Clear();
-        foreach (var device in _devices.GetAll().Where(d => d.IsActive)) Devices.Add(device);
-        SelectedDevice = Devices.FirstOrDefault(d => d.Id == SelectedDevice?.Id) ?? Devices.FirstOrDefault();
+        SelectedDevice = ActiveDevices.Reload(Devices, _devices, SelectedDevice);
         Reload();
         return Task.CompletedTask;
     }

@@ -44,8 +44,7 @@ public partial class LogsViewModel : PageViewModel
 
     public override Task ActivateAsync()
     {
-        Reset(Devices, _devices.GetAll().Where(d => d.IsActive));
-        SelectedDevice = Devices.FirstOrDefault(d => d.Id == SelectedDevice?.Id) ?? Devices.FirstOrDefault();
+        SelectedDevice = ActiveDevices.Reload(Devices, _devices, SelectedDevice);
         Reset(Formats, _settings.LoadUsbFormats());
         SelectedFormat = Formats.FirstOrDefault(f => f.Name == SelectedFormat?.Name) ?? Formats.FirstOrDefault();
         Refresh();

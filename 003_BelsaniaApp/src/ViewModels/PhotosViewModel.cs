@@ -37,9 +37,7 @@ public partial class PhotosViewModel : PageViewModel
 
     public override Task ActivateAsync()
     {
-        Devices.Clear();
-        foreach (var device in _devices.GetAll().Where(d => d.IsActive)) Devices.Add(device);
-        SelectedDevice = Devices.FirstOrDefault(d => d.Id == SelectedDevice?.Id) ?? Devices.FirstOrDefault();
+        SelectedDevice = ActiveDevices.Reload(Devices, _devices, SelectedDevice);
         return Task.CompletedTask;
     }
 

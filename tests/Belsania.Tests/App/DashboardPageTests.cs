@@ -12,7 +12,7 @@ public class DashboardPageTests : IDisposable
     public async Task Each_active_device_is_checked_online_with_its_drift_or_offline_with_why()
     {
         var gate = _app.AddDevice("F24", 6301);
-        File.WriteAllText(Path.Combine(gate.Folder, "clock"), "-30");
+        File.WriteAllText(Path.Combine(gate.Folder, "clock"), "-90");
         var gone = _app.AddDevice("F20", 6302, "Yard");
         Directory.Delete(gone.Folder, recursive: true);
         var off = _app.AddDevice("F24", 6303, "Old");
@@ -25,7 +25,7 @@ public class DashboardPageTests : IDisposable
         _app.Composition.Dashboard.ShowActivityCommand.Execute(null);
 
         Assert.Equal(
-            [("Gate", DeviceState.Online, "Clock 30 s behind"), ("Yard", DeviceState.Offline, "Check failed: Could not connect to Yard (127.0.0.1:6302): Not connected.")],
+            [("Gate", DeviceState.Online, "Clock 1 min behind"), ("Yard", DeviceState.Offline, "Check failed: Could not connect to Yard (127.0.0.1:6302): Not connected.")],
             _app.Composition.Dashboard.Cards.Select(c => (c.Device.Name, c.State, c.Detail)));
         Assert.True(asked);
         Assert.Same(_app.Composition.ActivityPage, _app.Composition.Main.SelectedPage);
