@@ -11,11 +11,11 @@ public static class Program
 {
     public static Task Main(string[] args)
     {
-        // The HR database providers the HR settings choose between by name.
+        // The HR database providers the HR settings choose between by name. OLE DB, and so an
+        // Access file, exists on Windows only.
         DbProviderFactories.RegisterFactory("Microsoft.Data.SqlClient", SqlClientFactory.Instance);
-#pragma warning disable CA1416 // OLE DB works on Windows only; elsewhere an Access connection fails when opened.
-        DbProviderFactories.RegisterFactory("System.Data.OleDb", System.Data.OleDb.OleDbFactory.Instance);
-#pragma warning restore CA1416
+        if (OperatingSystem.IsWindows())
+            DbProviderFactories.RegisterFactory("System.Data.OleDb", System.Data.OleDb.OleDbFactory.Instance);
         return RunAsync(args);
     }
 

@@ -75,7 +75,7 @@ public sealed class AttendanceService(
             {
                 writer = TrWriter.Open(hr);
             }
-            catch (DbException ex)
+            catch (Exception ex) when (ex is DbException or HrDatabaseException)
             {
                 return new HrSendResult(null, "The HR database could not be reached: " + ex.Message);
             }

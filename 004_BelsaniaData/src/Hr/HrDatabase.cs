@@ -13,7 +13,9 @@ internal static class HrDatabase
 {
     public static DbConnection Open(HrSettings settings)
     {
-        var factory = DbProviderFactories.GetFactory(settings.Engine == HrEngine.Access ? "System.Data.OleDb" : "Microsoft.Data.SqlClient");
+        var provider = settings.Engine == HrEngine.Access ? "System.Data.OleDb" : "Microsoft.Data.SqlClient";
+        if (!DbProviderFactories.TryGetFactory(provider, out var factory))
+            throw new HrDatabaseException($"This machine has no {provider} provider for the HR database.");
         var builder = factory.CreateConnectionStringBuilder() ?? new DbConnectionStringBuilder();
         if (settings.Engine == HrEngine.Access)
         {

@@ -24,7 +24,10 @@ public sealed class TrWriter : IDisposable
         _employeeCards = HrDatabase.Texts(connection, "SELECT CARDNO FROM EMPLOYEE").Where(c => c.Length > 0).ToHashSet();
     }
 
-    /// <summary>Throws the provider's DbException when the database cannot be reached.</summary>
+    /// <summary>
+    /// Throws the provider's DbException when the database cannot be reached, and an
+    /// HrDatabaseException when this machine has no provider for it.
+    /// </summary>
     public static TrWriter Open(HrSettings settings) => new(settings, HrDatabase.Open(settings));
 
     /// <summary>Opens the database and counts TR, for the settings page.</summary>
