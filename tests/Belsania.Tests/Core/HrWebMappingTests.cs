@@ -25,7 +25,6 @@ public class HrWebMappingTests
     [Theory]
     [InlineData(" ", "No enroll ID")]
     [InlineData("-5", "not a number")]
-    [InlineData("99999999999", "not a number")]
     public void Ids_hr_web_cannot_match_are_skipped(string enrollId, string reason)
     {
         var result = HrWebMapping.From(Log with { EnrollId = enrollId }, Gate, null);

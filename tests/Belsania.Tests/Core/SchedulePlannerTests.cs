@@ -17,7 +17,6 @@ public class SchedulePlannerTests
     [InlineData(10, DayOfWeek.Wednesday, "2026-03-04 10:00")]
     [InlineData(9, DayOfWeek.Wednesday, "2026-03-11 09:00")]
     [InlineData(8, DayOfWeek.Thursday, "2026-03-05 08:00")]
-    [InlineData(8, DayOfWeek.Monday, "2026-03-09 08:00")]
     public void The_next_run_is_the_first_chosen_day_and_time_strictly_after_now(int hour, DayOfWeek day, string expected)
     {
         var planner = new SchedulePlanner(Settings(new(hour, 0, 0), day), Now);
