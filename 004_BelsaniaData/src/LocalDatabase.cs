@@ -1,4 +1,3 @@
-using System.Collections.Concurrent;
 using Belsania.App.Services;
 using Microsoft.Data.Sqlite;
 
@@ -10,7 +9,7 @@ namespace Belsania.Data;
 /// </summary>
 internal static class LocalDatabase
 {
-    private static readonly ConcurrentDictionary<string, bool> Ready = new();
+    private static readonly HashSet<string> Ready = [];
 
     /// <summary>Settings classes are stored by what they hold, not by what they work out.</summary>
     public static readonly System.Text.Json.JsonSerializerOptions Json = new() { IgnoreReadOnlyProperties = true, WriteIndented = true };
@@ -79,8 +78,15 @@ internal static class LocalDatabase
         var file = Path.GetFullPath(Path.Combine(paths.DataDirectory, "belsania.db"));
         var connection = new SqliteConnection(new SqliteConnectionStringBuilder { DataSource = file }.ToString());
         connection.Open();
-        if (Ready.TryAdd(file, true))
-            Command(connection, Schema).ExecuteNonQuery();
+        // Under the lock, so no caller reads the file before its tables exist.
+        lock (Ready)
+        {
+            if (!Ready.Contains(file))
+            {
+                Command(connection, Schema).ExecuteNonQuery();
+                Ready.Add(file);
+            }
+        }
         return connection;
     }
 

@@ -26,20 +26,18 @@ public sealed record PhotoCandidate(string Path, string FileName, string? Enroll
     /// <summary>The folder's <c>*.jpg</c> files by name, with the stored user's name where there is one.</summary>
     public static IReadOnlyList<PhotoCandidate> ReadFolder(string folder, EnrollmentRepository store)
     {
-        var candidates = new List<PhotoCandidate>();
-        foreach (var path in Directory.EnumerateFiles(folder, "*.jpg").Order(StringComparer.OrdinalIgnoreCase))
-        {
-            var name = System.IO.Path.GetFileNameWithoutExtension(path);
-            var enrollId = name.Length > 0 && name.All(char.IsAsciiDigit) ? name : null;
-            var size = new FileInfo(path).Length;
-            var check = enrollId is null ? PhotoCheck.NameNotEnrollId
-                : !IsJpeg(path) ? PhotoCheck.NotJpeg
-                : size > TemplateSizes.FkBuffer ? PhotoCheck.TooLarge
-                : PhotoCheck.Ready;
-            var userName = enrollId is null ? null : store.GetUsers([enrollId]).FirstOrDefault()?.Name;
-            candidates.Add(new PhotoCandidate(path, System.IO.Path.GetFileName(path), enrollId, userName, size, check));
-        }
-        return candidates;
+        var files = Directory.EnumerateFiles(folder, "*.jpg").Order(StringComparer.OrdinalIgnoreCase)
+            .Select(path => (Path: path, Name: System.IO.Path.GetFileNameWithoutExtension(path)))
+            .Select(f => (f.Path, EnrollId: f.Name.Length > 0 && f.Name.All(char.IsAsciiDigit) ? f.Name : null, Size: new FileInfo(f.Path).Length))
+            .ToList();
+        // The store is asked once for every named user, not once a file.
+        var names = store.GetUsers(files.Where(f => f.EnrollId is not null).Select(f => f.EnrollId!)).ToDictionary(u => u.EnrollId, u => u.Name);
+        return files.Select(f => new PhotoCandidate(f.Path, System.IO.Path.GetFileName(f.Path), f.EnrollId,
+            f.EnrollId is null ? null : names.GetValueOrDefault(f.EnrollId), f.Size,
+            f.EnrollId is null ? PhotoCheck.NameNotEnrollId
+                : !IsJpeg(f.Path) ? PhotoCheck.NotJpeg
+                : f.Size > TemplateSizes.FkBuffer ? PhotoCheck.TooLarge
+                : PhotoCheck.Ready)).ToList();
     }
 
     /// <summary>A JPEG starts with the SOI marker FF D8 FF.</summary>
