@@ -43,11 +43,11 @@ public partial class DashboardViewModel : PageViewModel
 
     /// <summary>
     /// How a device clock stands against this PC's; positive is ahead. Device clocks tell whole
-    /// seconds, so parts of a second are dropped and a second either way is still in step.
+    /// seconds, so the drift is rounded to whole seconds and a second either way is still in step.
     /// </summary>
     public static string DescribeDrift(TimeSpan drift)
     {
-        var seconds = (long)drift.TotalSeconds;
+        var seconds = (long)Math.Round(drift.TotalSeconds);
         var direction = seconds > 0 ? "ahead" : "behind";
         seconds = Math.Abs(seconds);
         return seconds < 2 ? "in step"

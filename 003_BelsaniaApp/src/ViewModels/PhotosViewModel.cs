@@ -67,7 +67,6 @@ public partial class PhotosViewModel : PageViewModel
         var users = chosen.Select(r => new EnrolledUser
         {
             EnrollId = r.Candidate.EnrollId!,
-            Name = r.Candidate.UserName ?? "",
             Credentials = [new() { Credential = new Credential(CredentialKind.Photo), Data = File.ReadAllBytes(r.Path) }],
         }).ToList();
         IsBusy = true;

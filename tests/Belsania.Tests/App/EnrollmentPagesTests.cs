@@ -51,6 +51,7 @@ public class EnrollmentPagesTests : IDisposable
     public async Task A_folder_of_photos_is_read_and_the_ticked_ones_uploaded()
     {
         var gate = _app.AddDevice("F24", 6503);
+        File.WriteAllText(Path.Combine(gate.Folder, "names.txt"), "42\tAli Aziz\n");
         _app.Composition.Enrollments.SaveUsers([new EnrolledUser { EnrollId = "42", Name = "Ali" }]);
         var folder = TempFolder.Create();
         byte[] jpeg = [0xFF, 0xD8, 0xFF, 0xE0, 7, 7, 7];
@@ -66,5 +67,6 @@ public class EnrollmentPagesTests : IDisposable
         Assert.Equal([("42 · Ali", true), ("—", false)], page.Rows.Select(r => (r.User, r.IsChecked)));
         Assert.Equal("Gate: 1 photo(s) uploaded", page.Results.Single().Text);
         Assert.Equal(jpeg, File.ReadAllBytes(Path.Combine(gate.Folder, "photo-42.jpg")));
+        Assert.Equal("42\tAli Aziz\n", File.ReadAllText(Path.Combine(gate.Folder, "names.txt")));
     }
 }

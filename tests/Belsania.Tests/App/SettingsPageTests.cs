@@ -87,6 +87,6 @@ public class SettingsPageTests : IDisposable
         _app.Dialogs.Answers.Enqueue(Ini("[old]\nDelimiter=,\n[NEW]\nFirstLine=1\n[BAD]\nLength=x\n"));
         Page.ImportLogConfigCommand.Execute(null);
         Assert.Equal(["OLD", "NEW"], Page.UsbFormats.Select(f => f.Name));
-        Assert.Equal("Added 1 format(s), 1 already here. Not imported: BAD: Length is not a number.. Save to keep them.", Page.StatusMessage);
+        Assert.Equal("Added 1 format(s), 1 already here. Not imported: BAD: Length is not a number. Save to keep them.", Page.StatusMessage);
     }
 }
