@@ -43,11 +43,12 @@ public partial class DashboardViewModel : PageViewModel
 
     /// <summary>
     /// How a device clock stands against this PC's; positive is ahead. Device clocks tell whole
-    /// seconds, so the drift is rounded to whole seconds and a second either way is still in step.
+    /// seconds and cut the fraction, so the drift is rounded up to the device's own whole seconds
+    /// and a second either way is still in step.
     /// </summary>
     public static string DescribeDrift(TimeSpan drift)
     {
-        var seconds = (long)Math.Round(drift.TotalSeconds);
+        var seconds = (long)Math.Ceiling(drift.TotalSeconds);
         var direction = seconds > 0 ? "ahead" : "behind";
         seconds = Math.Abs(seconds);
         return seconds < 2 ? "in step"

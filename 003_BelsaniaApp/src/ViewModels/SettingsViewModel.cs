@@ -275,7 +275,7 @@ public partial class SettingsViewModel : PageViewModel
             // Nothing is stored until Save.
             SetStatus(
                 $"Added {added} format(s){(duplicates > 0 ? $", {duplicates} already here" : "")}" +
-                $"{(result.Skipped.Count > 0 ? ". Not imported: " + string.Join(" ", result.Skipped) : "")}. " +
+                $"{(result.Skipped.Count > 0 ? ". Not imported: " + string.Join(" ", result.Skipped) : ".")} " +
                 "Save to keep them.",
                 isError: result.Skipped.Count > 0);
         }

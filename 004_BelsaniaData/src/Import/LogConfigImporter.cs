@@ -34,7 +34,7 @@ public static class LogConfigImporter
                 && !int.TryParse(v, NumberStyles.Integer, CultureInfo.InvariantCulture, out _)).Select(n => n.Key).ToList();
             if (bad.Count > 0)
             {
-                skipped.Add($"{name}: {string.Join(", ", bad)} is not a number");
+                skipped.Add($"{name}: {string.Join(", ", bad)} is not a number.");
                 continue;
             }
             foreach (var (key, set) in Numbers)

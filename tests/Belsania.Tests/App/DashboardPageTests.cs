@@ -36,6 +36,7 @@ public class DashboardPageTests : IDisposable
     [InlineData(12, "12 s ahead")]
     [InlineData(-200, "3 min behind")]
     [InlineData(3599.6, "1 h ahead")]
+    [InlineData(3599.3, "1 h ahead")]
     [InlineData(7300, "2 h ahead")]
     public void Drift_is_told_in_the_largest_whole_unit(double seconds, string text) =>
         Assert.Equal(text, DashboardViewModel.DescribeDrift(TimeSpan.FromSeconds(seconds)));

@@ -84,9 +84,9 @@ public class SettingsPageTests : IDisposable
 
         Page.AddFormatCommand.Execute(null);
         Page.UsbFormats[0].Name = "OLD";
-        _app.Dialogs.Answers.Enqueue(Ini("[old]\nDelimiter=,\n[NEW]\nFirstLine=1\n[BAD]\nLength=x\n"));
+        _app.Dialogs.Answers.Enqueue(Ini("[old]\nDelimiter=,\n[NEW]\nFirstLine=1\n[BAD]\nLength=x\n[ZERO]\nEnrollIdCol=0\n"));
         Page.ImportLogConfigCommand.Execute(null);
         Assert.Equal(["OLD", "NEW"], Page.UsbFormats.Select(f => f.Name));
-        Assert.Equal("Added 1 format(s), 1 already here. Not imported: BAD: Length is not a number. Save to keep them.", Page.StatusMessage);
+        Assert.Equal("Added 1 format(s), 1 already here. Not imported: BAD: Length is not a number. ZERO: Column numbers start at 1. Save to keep them.", Page.StatusMessage);
     }
 }

@@ -83,6 +83,6 @@ public class ImporterTests
         var good = Assert.Single(result.Formats);
         Assert.Equal(("GOOD", ',', 1, 3, 1, 2, 4, 8, "dd/MM/yyyy HH:mm"),
             (good.Name, good.DelimiterChar, good.FirstDataLine, good.DateTimeColumn, good.EnrollIdColumn, good.VerifyModeColumn, good.DeviceNoColumn, good.EnrollIdLength, good.DateFormat));
-        Assert.Equal(["WORDS: DateTimeCol is not a number", "ZERO: Column numbers start at 1."], result.Skipped);
+        Assert.Equal(["WORDS: DateTimeCol is not a number.", "ZERO: Column numbers start at 1."], result.Skipped);
     }
 }
