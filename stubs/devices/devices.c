@@ -540,22 +540,22 @@ int ST_GetLogDataIsSupportStringID(int handle) { return dev(handle) ? OK : NOT_C
 int ST_GetIsSupportStringID(int handle) { return dev(handle) ? OK : NOT_CONNECTED; }
 
 /* The enroll number buffers are the caller's, 32 characters long. */
-int ST_GetGeneralLogData_SID(int handle, char **enroll, int *verify, int *inout, double *when)
+int ST_GetGeneralLogData_SID(int handle, char *enroll, int *verify, int *inout, double *when)
 {
     int rc; Punch *p = next_punch(handle, &rc);
     if (!p) return rc;
-    snprintf(*enroll, 32, "%s", p->id);
+    snprintf(enroll, 32, "%s", p->id);
     *verify = p->verify; *inout = p->inout; *when = p->when;
     return OK;
 }
 
 int ST_ReadAllUserID(int handle) { return begin_list(handle); }
 
-int ST_GetAllUserID_SID(int handle, char **enroll, int *backup, int *priv, int *enabled)
+int ST_GetAllUserID_SID(int handle, char *enroll, int *backup, int *priv, int *enabled)
 {
     int rc; Slot *s = next_listed(handle, &rc);
     if (!s) return rc;
-    snprintf(*enroll, 32, "%s", s->id);
+    snprintf(enroll, 32, "%s", s->id);
     *backup = s->backup; *priv = s->priv; *enabled = s->enabled;
     return OK;
 }

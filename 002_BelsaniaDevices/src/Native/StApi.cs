@@ -1,4 +1,5 @@
 using System.Runtime.InteropServices;
+using System.Text;
 using Belsania.Core.Devices;
 
 namespace Belsania.Devices.Native;
@@ -59,7 +60,7 @@ internal sealed class StApi : INativeApi
     [DllImport(Dll, CharSet = CharSet.Ansi)]
     private static extern int ST_GetGeneralLogData_SID(
         int handle,
-        [MarshalAs(UnmanagedType.LPStr)] ref string enrollNumber,
+        StringBuilder enrollNumber,
         ref int verifyMode,
         ref int inOutMode,
         ref double dateTime);
@@ -122,17 +123,17 @@ internal sealed class StApi : INativeApi
 
     public int ReadNextLog(int handle, out RawLog log)
     {
-        // The SDK writes the enroll number into this caller-owned buffer, so it is pre-sized to 32
-        // characters; the padding is trimmed off once the call returns.
-        string buf = new(' ', 32);
+        // The SDK writes the enroll number into this caller-owned buffer of 32 characters; any
+        // padding is trimmed off once the call returns.
+        var buf = new StringBuilder(32);
         int verifyMode = 0, inOut = 0;
         double dateTime = 0;
 
         // The log is built even when rc is not 1, so callers must check rc before using the
         // returned record.
-        int rc = ST_GetGeneralLogData_SID(handle, ref buf, ref verifyMode, ref inOut, ref dateTime);
+        int rc = ST_GetGeneralLogData_SID(handle, buf, ref verifyMode, ref inOut, ref dateTime);
         // MillSec isn't delivered by this SDK.
-        log = new RawLog(buf.Trim(), verifyMode, inOut, dateTime, null);
+        log = new RawLog(buf.ToString().Trim(), verifyMode, inOut, dateTime, null);
         return rc;
     }
 }

@@ -61,7 +61,7 @@ internal sealed class StEnrollment : IEnrollmentNative
 
     [DllImport(Dll, CharSet = CharSet.Ansi)]
     private static extern int ST_GetAllUserID_SID(int handle,
-        ref string enrollNumber,
+        StringBuilder enrollNumber,
         ref int backupNumber, ref int privilege, ref int enableFlag);
 
     [DllImport(Dll, CharSet = CharSet.Ansi)]
@@ -124,14 +124,12 @@ internal sealed class StEnrollment : IEnrollmentNative
 
     public int NextUser(int handle, out string enrollId, out int backupNumber, out int privilege, out bool enabled)
     {
-        // The buffer is caller-owned and pre-sized to 32 characters, so an ID the SDK writes is
-        // read back in place of the spaces.
-        string buf = new(' ', 32);
+        // The buffer is caller-owned and sized to 32 characters; the SDK writes the ID into it.
+        var buf = new StringBuilder(32);
         int fg = 0, pr = 0, en = 0;
-        int rc = ST_GetAllUserID_SID(handle, ref buf, ref fg, ref pr, ref en);
-        // The null guard and both trims strip the space padding and any trailing NULs the SDK
-        // leaves after a short ID.
-        enrollId = (buf ?? "").Trim().TrimEnd('\0');
+        int rc = ST_GetAllUserID_SID(handle, buf, ref fg, ref pr, ref en);
+        // Both trims strip any space padding and trailing NULs the SDK leaves after a short ID.
+        enrollId = buf.ToString().Trim().TrimEnd('\0');
         backupNumber = fg; privilege = pr; enabled = en != 0;
         return rc;
     }
