@@ -34,13 +34,14 @@ public sealed class UsbLogFormat
 
     /// <summary>
     /// An empty or whitespace-only Delimiter yields a tab; "&lt;TAB&gt;" and "tab" also count.
-    /// Otherwise only the first character is used, so ";;" splits on ';'.
+    /// Otherwise only the first character inside any spaces and angle brackets is used, so ";;"
+    /// splits on ';' and "&lt;,&gt;" on ','.
     /// </summary>
     public char DelimiterChar =>
         Delimiter.Trim().Trim('<', '>').Equals("TAB", StringComparison.OrdinalIgnoreCase)
-        || Delimiter.Length == 0
+        || Delimiter.Trim().Trim('<', '>').Length == 0
             ? '\t'
-            : Delimiter[0];
+            : Delimiter.Trim().Trim('<', '>')[0];
 
     public override string ToString()
     {

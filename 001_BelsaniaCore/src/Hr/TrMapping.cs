@@ -129,7 +129,7 @@ public static class TrMapping
             Job = isOut ? "2" : "1",
             Temperature = log.Temperature?.ToString("0.###", CultureInfo.InvariantCulture) ?? "0",
             DeviceId = log.SourceDeviceNo ?? 1,
-            ImportFrom = string.IsNullOrEmpty(log.InOutLabel) ? "CLOUD" : log.InOutLabel,
+            ImportFrom = "CLOUD",
         };
     }
 

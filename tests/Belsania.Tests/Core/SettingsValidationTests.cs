@@ -50,5 +50,6 @@ public class SettingsValidationTests
         Assert.Empty(new UsbLogFormat { Name = "A", Delimiter = "<tab>" }.Validate());
         Assert.Equal(4, new UsbLogFormat { FirstDataLine = 0, EnrollIdColumn = 0, Delimiter = ";;" }.Validate().Count);
         Assert.Equal(';', new UsbLogFormat { Delimiter = ";" }.DelimiterChar);
+        Assert.Equal(',', new UsbLogFormat { Delimiter = " <,>" }.DelimiterChar);
     }
 }

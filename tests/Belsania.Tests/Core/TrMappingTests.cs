@@ -42,7 +42,7 @@ public class TrMappingTests
 
         var row = TrMapping.From(log, null)!;
 
-        Assert.Equal(("7", "SN1", "CLOUD", "Lobby", "OUT", "2", "36.75", "OUT"), (row.CardNo, row.Status, row.ContName, row.DrName, row.TransDesc, row.Job, row.Temperature, row.ImportFrom));
+        Assert.Equal(("7", "SN1", "CLOUD", "Lobby", "OUT", "2", "36.75", "CLOUD"), (row.CardNo, row.Status, row.ContName, row.DrName, row.TransDesc, row.Job, row.Temperature, row.ImportFrom));
         var unlabelled = TrMapping.From(log with { InOutLabel = null }, null)!;
         Assert.Equal(("IN", "1", "CLOUD"), (unlabelled.TransDesc, unlabelled.Job, unlabelled.ImportFrom));
     }
