@@ -128,8 +128,8 @@ internal sealed class StEnrollment : IEnrollmentNative
         var buf = new StringBuilder(32);
         int fg = 0, pr = 0, en = 0;
         int rc = ST_GetAllUserID_SID(handle, buf, ref fg, ref pr, ref en);
-        // Both trims strip any space padding and trailing NULs the SDK leaves after a short ID.
-        enrollId = buf.ToString().Trim().TrimEnd('\0');
+        // The text ends at the SDK's NUL; the trim strips any space padding after a short ID.
+        enrollId = buf.ToString().Trim();
         backupNumber = fg; privilege = pr; enabled = en != 0;
         return rc;
     }
