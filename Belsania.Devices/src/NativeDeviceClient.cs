@@ -65,7 +65,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
                     ResolveIPv4(Config.Host),
                     Config.Port,
                     Config.TimeoutMs,
-                    protocol: 0,
+                    protocol: SdkResult.ProtocolTcp,
                     password: Config.Password,
                     license: licenseCode),
                 ConnectionType.Usb => _api.ConnectUsb(Config.MachineNumber, licenseCode),

@@ -1,4 +1,5 @@
 using System.Globalization;
+using Belsania.Core.Enrollment;
 
 namespace Belsania.Devices.Native;
 
@@ -18,7 +19,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
 
     // Returned for an id that is unusable as an integer; the same value as the
     // SDK's invalid-parameter reply.
-    private const int InvalidId = -5;
+    private const int InvalidId = SdkResult.InvalidParameter;
 
     public FkEnrollment(IFkEnrollmentImports dll)
     {
@@ -26,10 +27,9 @@ internal sealed class FkEnrollment : IEnrollmentNative
     }
 
     /// <summary>
-    /// This size is repeated as a literal for photo buffers below, so a change here does not reach
-    /// those.
+    /// The photo buffers below are of this size too.
     /// </summary>
-    public int TemplateBufferSize => 1_004_000;
+    public int TemplateBufferSize => TemplateSizes.FkBuffer;
 
     /// <summary>
     /// The photo backup number.
@@ -143,7 +143,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
 
         // Returns an empty array unless the second call succeeds with a length between 1 and the
         // buffer size.
-        byte[] buffer = new byte[1_004_000];
+        byte[] buffer = new byte[TemplateSizes.FkBuffer];
         int length = 0;
         // Two calls: the image is taken from the second one.
         int result = m.GetEnrollPhoto(handle, enroll, buffer, ref length);
@@ -171,12 +171,12 @@ internal sealed class FkEnrollment : IEnrollmentNative
         }
 
         // A photo longer than the fixed buffer is rejected with the same code as a bad id.
-        if (photo.Length > 1_004_000)
+        if (photo.Length > TemplateSizes.FkBuffer)
         {
             return InvalidId;
         }
 
-        byte[] buffer = new byte[1_004_000];
+        byte[] buffer = new byte[TemplateSizes.FkBuffer];
         // The photo is copied into a full-size buffer, while the real length is passed separately.
         photo.CopyTo(buffer, 0);
         return m.SetEnrollPhoto(handle, enroll, buffer, photo.Length);

@@ -1,6 +1,6 @@
 namespace Belsania.Devices.Native;
 
-// Return codes shared by the FKAttend.dll exports, and a few fixed arguments.
+// Return codes shared by the vendor DLLs' exports, and a few fixed arguments.
 internal static class SdkResult
 {
     public const int Success = 1;
@@ -11,18 +11,18 @@ internal static class SdkResult
     public const int DataArrayNone = -8; // No record at the requested index
 
     /// <summary>
-    /// FkEnrollment.InvalidId repeats this value; both must agree.
+    /// FkEnrollment.InvalidId answers with this value.
     /// </summary>
     public const int InvalidParameter = -5;
 
-    // FK_ConnectComm's wait-for-dial time (ms).
+    // ConnectComm's wait-for-dial time (ms).
     public const int SerialWaitDialMs = 3000;
 
-    // FK_ConnectNet's protocol argument for TCP.
+    // ConnectNet's protocol argument for TCP.
     public const int ProtocolTcp = 0;
 
     /// <summary>
-    /// Not referenced by the classes here.
+    /// Characters in the buffer a string enroll number is written into.
     /// </summary>
     public const int UserIdLength = 32;
 
@@ -38,10 +38,10 @@ internal static class SdkResult
         -2 => "Not connected",
         -3 => "Write to device failed",
         -4 => "Read from device failed",
-        -5 => "Invalid parameter",
+        InvalidParameter => "Invalid parameter",
         -6 => "Command not carried out",
-        -7 => "End of data",
-        -8 => "No data",
+        DataArrayEnd => "End of data",
+        DataArrayNone => "No data",
         -9 => "Out of memory",
         -10 => "Wrong device password or license",
         -11 => "Device memory full",

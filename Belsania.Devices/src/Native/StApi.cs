@@ -76,7 +76,7 @@ internal sealed class StApi : INativeApi
     /// only the serial port, baud rate, license and timeout reach the device.
     /// </summary>
     public int ConnectComm(int machineNo, int comPort, int baudRate, int license, int timeoutMs)
-        => ST_ConnectComm(machineNo, comPort, baudRate, "", 3000, license, timeoutMs);
+        => ST_ConnectComm(machineNo, comPort, baudRate, "", SdkResult.SerialWaitDialMs, license, timeoutMs);
 
     public void Disconnect(int handle)
         => ST_DisConnect(handle);
@@ -93,9 +93,9 @@ internal sealed class StApi : INativeApi
         // 1899-12-30 as a double), so FromOADate turns it back into a DateTime.
         double raw = 0;
         int rc = ST_GetDeviceTime(handle, ref raw);
-        // Only rc 1 counts as success here; on any other code the caller gets default(DateTime)
+        // Only Success counts here; on any other code the caller gets default(DateTime)
         // rather than a date built from an unwritten zero.
-        time = rc == 1 ? DateTime.FromOADate(raw) : default;
+        time = rc == SdkResult.Success ? DateTime.FromOADate(raw) : default;
         return rc;
     }
 
@@ -116,7 +116,7 @@ internal sealed class StApi : INativeApi
         // This check runs before reading logs because ReadNextLog only uses the *_SID call, which
         // needs string enroll numbers.
         int rc = ST_GetLogDataIsSupportStringID(handle);
-        if (rc != 1)
+        if (rc != SdkResult.Success)
             throw new DeviceException(
                 $"This F20 firmware does not support string IDs for logs ({SdkResult.Describe(rc)}).", rc);
     }
@@ -125,11 +125,11 @@ internal sealed class StApi : INativeApi
     {
         // The SDK writes the enroll number into this caller-owned buffer of 32 characters; any
         // padding is trimmed off once the call returns.
-        var buf = new StringBuilder(32);
+        var buf = new StringBuilder(SdkResult.UserIdLength);
         int verifyMode = 0, inOut = 0;
         double dateTime = 0;
 
-        // The log is built even when rc is not 1, so callers must check rc before using the
+        // The log is built even when rc is not Success, so callers must check rc before using the
         // returned record.
         int rc = ST_GetGeneralLogData_SID(handle, buf, ref verifyMode, ref inOut, ref dateTime);
         // MillSec isn't delivered by this SDK.

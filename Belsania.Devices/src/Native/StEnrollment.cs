@@ -1,6 +1,7 @@
 using System.Runtime.InteropServices;
 using System.Text;
 using Belsania.Core.Devices;
+using Belsania.Core.Enrollment;
 
 namespace Belsania.Devices.Native;
 
@@ -103,7 +104,7 @@ internal sealed class StEnrollment : IEnrollmentNative
     /// Room for 10 backup slots times 2 times 2004 bytes, which comes to 40080 bytes for each
     /// template read or write.
     /// </summary>
-    public int TemplateBufferSize => 10 * 2 * 2004;
+    public int TemplateBufferSize => TemplateSizes.StBuffer;
 
     /// <summary>
     /// Null means photos go through the dedicated photo calls and not through an enroll-data backup
@@ -116,7 +117,7 @@ internal sealed class StEnrollment : IEnrollmentNative
         // ST_ReadAllUserID must succeed before the string-ID check; its failure code goes back
         // unchanged.
         int rc = ST_ReadAllUserID(handle);
-        if (rc != 1) return rc;
+        if (rc != SdkResult.Success) return rc;
         // Returns 1 only when the device also reports string IDs, so 0 tells the caller that the
         // *_SID enumeration in NextUser cannot be used.
         return ST_GetIsSupportStringID(handle) == 1 ? 1 : 0;
@@ -125,7 +126,7 @@ internal sealed class StEnrollment : IEnrollmentNative
     public int NextUser(int handle, out string enrollId, out int backupNumber, out int privilege, out bool enabled)
     {
         // The buffer is caller-owned and sized to 32 characters; the SDK writes the ID into it.
-        var buf = new StringBuilder(32);
+        var buf = new StringBuilder(SdkResult.UserIdLength);
         int fg = 0, pr = 0, en = 0;
         int rc = ST_GetAllUserID_SID(handle, buf, ref fg, ref pr, ref en);
         // The text ends at the SDK's NUL; the trim strips any space padding after a short ID.
@@ -164,7 +165,7 @@ internal sealed class StEnrollment : IEnrollmentNative
         byte[] nameData = new byte[NameBytes];
         int rc = ST_GetOnlyUserName_SID(handle, enrollId, nameData);
         // On failure the name is empty instead of a decode of the untouched zero buffer.
-        name = rc == 1 ? DecodeName(nameData) : "";
+        name = rc == SdkResult.Success ? DecodeName(nameData) : "";
         return rc;
     }
 
@@ -180,12 +181,12 @@ internal sealed class StEnrollment : IEnrollmentNative
         int rc = ST_GetEnrollPhoto_SID(handle, enrollId, new byte[4], ref length);
         // A zero or negative length means there is no photo, so the empty array is returned with
         // the SDK's rc.
-        if (rc != 1 || length <= 0) return rc;
+        if (rc != SdkResult.Success || length <= 0) return rc;
         var buffer = new byte[length];
         rc = ST_GetEnrollPhoto_SID(handle, enrollId, buffer, ref length);
         // The copy is capped at the buffer size in case the second call reports a length larger
         // than the buffer that was allocated.
-        if (rc == 1) photo = buffer.AsSpan(0, Math.Min(length, buffer.Length)).ToArray();
+        if (rc == SdkResult.Success) photo = buffer.AsSpan(0, Math.Min(length, buffer.Length)).ToArray();
         return rc;
     }
 
