@@ -403,7 +403,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
             var sent = 0;
             // The device privilege is computed once per user and sent with every template of that
             // user.
-            var backup = UserRoles.ToDevice(user.Role, family);
+            var privilege = UserRoles.ToDevice(user.Role, family);
             foreach (var credential in user.Credentials)
             {
                 // Templates from another SDK family cannot be reused here.
@@ -468,7 +468,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
                 credential.Data.AsSpan(0, Math.Min(credential.Data.Length, buffer.Length)).CopyTo(buffer);
 
                 var writeResult = _enrollment.PutEnrollData(
-                    _handle, user.EnrollId, backupNumber, backup, buffer, credential.Password);
+                    _handle, user.EnrollId, backupNumber, privilege, buffer, credential.Password);
 
                 if (writeResult == SdkResult.Success)
                 {
@@ -596,13 +596,13 @@ internal sealed class NativeDeviceClient : IDeviceClient
         // would each add a photo or an issue.
         if (_enrollment.PhotoBackupNumber is { } photoSlot && entry.BackupNumber >= photoSlot)
         {
-            var photoResult = _enrollment.GetPhoto(_handle, enrollId, out var png);
-            if (photoResult == SdkResult.Success && png.Length > 0)
+            var photoResult = _enrollment.GetPhoto(_handle, enrollId, out var photo);
+            if (photoResult == SdkResult.Success && photo.Length > 0)
             {
                 user.Credentials.Add(new EnrolledCredential
                 {
                     Credential = new Credential(CredentialKind.Photo),
-                    Data = png,
+                    Data = photo,
                 });
             }
             else
@@ -645,10 +645,10 @@ internal sealed class NativeDeviceClient : IDeviceClient
         if (result != SdkResult.Success && family == DriverFamily.St && credential.Kind == CredentialKind.Fingerprint && backupNumber < 10)
         {
             Array.Clear(buffer);
-            var generalResult = _enrollment.GetEnrollData(_handle, enrollId, backupNumber + 10, out privilege, buffer, out password);
-            if (generalResult == SdkResult.Success)
+            var retryResult = _enrollment.GetEnrollData(_handle, enrollId, backupNumber + 10, out privilege, buffer, out password);
+            if (retryResult == SdkResult.Success)
             {
-                result = generalResult;
+                result = retryResult;
                 credential = new Credential(CredentialKind.Fingerprint, backupNumber + 10);
             }
         }

@@ -107,12 +107,12 @@ public sealed class Scheduler : IDisposable
 
     private async Task TickAsync(CancellationToken ct)
     {
-        var s = settings.LoadSchedules();
+        var schedules = settings.LoadSchedules();
         var now = DateTime.Now;
         // The planner is built once. Later ticks pass it the freshly loaded settings, so edits in
         // Settings apply without a restart.
-        _planner ??= new SchedulePlanner(s, now);
-        _planner.Update(s, now);
+        _planner ??= new SchedulePlanner(schedules, now);
+        _planner.Update(schedules, now);
         UpdateSummary();
 
         foreach (var kind in _planner.Due(now))

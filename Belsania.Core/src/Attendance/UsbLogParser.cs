@@ -128,7 +128,7 @@ public static class UsbLogParser
             string[] columns = line.Split(format.DelimiterChar);
 
             // Trim: fixed-width formats pad every value.
-            string Column(int by) => columns[by - 1].Trim();
+            string Column(int position) => columns[position - 1].Trim();
             if (columns.Length < need)
             {
                 result.Issues.Add(new UsbLogIssue(number, $"Has {columns.Length} columns; this format needs {need}."));

@@ -10,7 +10,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
     /// <summary>
     /// Chosen per DLL at construction; every call in this class goes through it.
     /// </summary>
-    private IFkEnrollmentImports m;
+    private readonly IFkEnrollmentImports _imports;
 
     // The photo lives at a dedicated backup number.
     private const int PhotoBackup = 50;
@@ -23,7 +23,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
 
     public FkEnrollment(IFkEnrollmentImports dll)
     {
-        m = dll;
+        _imports = dll;
     }
 
     /// <summary>
@@ -36,7 +36,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
     /// </summary>
     public int? PhotoBackupNumber => PhotoBackup;
 
-    public int BeginUserList(int handle) => m.ReadAllUserID(handle);
+    public int BeginUserList(int handle) => _imports.ReadAllUserID(handle);
 
     /// <summary>
     /// Call BeginUserList first, then call this until it stops returning Success.
@@ -47,7 +47,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
         int backup = 0;
         int priv = 0;
         int enable = 0;
-        int result = m.GetAllUserID(handle, ref enroll, ref backup, ref priv, ref enable);
+        int result = _imports.GetAllUserID(handle, ref enroll, ref backup, ref priv, ref enable);
 
         // The SDK reports numeric ids; the interface uses strings.
         enrollId = enroll.ToString(CultureInfo.InvariantCulture);
@@ -74,7 +74,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
         int pass = 0;
         // The buffer is filled by the native code, so the caller must size it to at least
         // TemplateBufferSize.
-        int result = m.GetEnrollData(handle, enroll, backupNumber, ref priv, buffer, ref pass);
+        int result = _imports.GetEnrollData(handle, enroll, backupNumber, ref priv, buffer, ref pass);
         privilege = priv;
         password = pass;
         return result;
@@ -88,7 +88,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
             return InvalidId;
         }
 
-        return m.PutEnrollData(handle, enroll, backupNumber, privilege, buffer, password);
+        return _imports.PutEnrollData(handle, enroll, backupNumber, privilege, buffer, password);
     }
 
     /// <summary>
@@ -99,7 +99,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
     /// <summary>
     /// Writes made with PutEnrollData are committed by this call.
     /// </summary>
-    public int SaveEnrollData(int handle) => m.SaveEnrollData(handle);
+    public int SaveEnrollData(int handle) => _imports.SaveEnrollData(handle);
 
     public int GetUserName(int handle, string enrollId, out string name)
     {
@@ -112,7 +112,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
         // A buffer of 256 spaces is passed in for the native call to fill. The text is then cut at
         // the first NUL and trimmed, so padding never reaches the caller.
         string buffer = new string(' ', NameBufferLength);
-        int result = m.GetUserName(handle, enroll, ref buffer);
+        int result = _imports.GetUserName(handle, enroll, ref buffer);
         if (result == SdkResult.Success)
         {
             int end = buffer.IndexOf('\0');
@@ -130,7 +130,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
         }
 
         // Surrounding whitespace is removed before the name is sent.
-        return m.SetUserName(handle, enroll, name.Trim());
+        return _imports.SetUserName(handle, enroll, name.Trim());
     }
 
     public int GetPhoto(int handle, string enrollId, out byte[] photo)
@@ -146,13 +146,13 @@ internal sealed class FkEnrollment : IEnrollmentNative
         byte[] buffer = new byte[TemplateSizes.FkBuffer];
         int length = 0;
         // Two calls: the image is taken from the second one.
-        int result = m.GetEnrollPhoto(handle, enroll, buffer, ref length);
+        int result = _imports.GetEnrollPhoto(handle, enroll, buffer, ref length);
         if (result != SdkResult.Success)
         {
             return result;
         }
 
-        result = m.GetEnrollPhoto(handle, enroll, buffer, ref length);
+        result = _imports.GetEnrollPhoto(handle, enroll, buffer, ref length);
         // The length is checked against the buffer before slicing, so a bad length from the device
         // cannot throw here.
         if (result == SdkResult.Success && length > 0 && length <= buffer.Length)
@@ -179,7 +179,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
         byte[] buffer = new byte[TemplateSizes.FkBuffer];
         // The photo is copied into a full-size buffer, while the real length is passed separately.
         photo.CopyTo(buffer, 0);
-        return m.SetEnrollPhoto(handle, enroll, buffer, photo.Length);
+        return _imports.SetEnrollPhoto(handle, enroll, buffer, photo.Length);
     }
 
     public int DeleteUser(int handle, string enrollId, IReadOnlyList<int> backupNumbers)
@@ -196,7 +196,7 @@ internal sealed class FkEnrollment : IEnrollmentNative
         // and Success is returned.
         foreach (int backup in backupNumbers)
         {
-            int reply = m.DeleteEnrollData(handle, enroll, backup);
+            int reply = _imports.DeleteEnrollData(handle, enroll, backup);
             if (reply != SdkResult.Success)
             {
                 result = reply;

@@ -127,21 +127,21 @@ internal sealed class StEnrollment : IEnrollmentNative
     {
         // The buffer is caller-owned and sized to 32 characters; the SDK writes the ID into it.
         var buf = new StringBuilder(SdkResult.UserIdLength);
-        int fg = 0, pr = 0, en = 0;
-        int rc = ST_GetAllUserID_SID(handle, buf, ref fg, ref pr, ref en);
+        int backup = 0, priv = 0, enable = 0;
+        int rc = ST_GetAllUserID_SID(handle, buf, ref backup, ref priv, ref enable);
         // The text ends at the SDK's NUL; the trim strips any space padding after a short ID.
         enrollId = buf.ToString().Trim();
-        backupNumber = fg; privilege = pr; enabled = en != 0;
+        backupNumber = backup; privilege = priv; enabled = enable != 0;
         return rc;
     }
 
     public int GetEnrollData(int handle, string enrollId, int backupNumber, out int privilege, byte[] buffer, out int password)
     {
-        int pr = 0, pw = 0;
+        int priv = 0, pass = 0;
         // The caller owns the buffer and must size it to TemplateBufferSize; the SDK fills it in
         // place.
-        int rc = ST_GetEnrollData_SID(handle, enrollId, backupNumber, ref pr, buffer, ref pw);
-        privilege = pr; password = pw;
+        int rc = ST_GetEnrollData_SID(handle, enrollId, backupNumber, ref priv, buffer, ref pass);
+        privilege = priv; password = pass;
         return rc;
     }
 
