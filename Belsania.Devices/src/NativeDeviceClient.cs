@@ -191,7 +191,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
                     // Temperature is often packed into mode_in_out rather than
                     // the log statement's own field, depending on firmware.
                     Temperature = model.TemperatureInInOutMode
-                        ? Belsania.Core.Attendance.LogDecoding.TemperatureFromInOutMode(raw.InOutMode)
+                        ? LogDecoding.TemperatureFromInOutMode(raw.InOutMode)
                         : model.TemperatureLog ? raw.Temperature : null,
                 });
             }
@@ -498,7 +498,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
                 // A blank name is never sent, so any name already on the device stays.
                 if (!string.IsNullOrWhiteSpace(user.Name))
                 {
-                    var nameResult = _enrollment.SetUserName(_handle, user.EnrollId, user.Name!);
+                    var nameResult = _enrollment.SetUserName(_handle, user.EnrollId, user.Name);
                     if (nameResult != SdkResult.Success)
                     {
                         result.Issues.Add(new EnrollmentIssue(
@@ -625,8 +625,7 @@ internal sealed class NativeDeviceClient : IDeviceClient
             return;
         }
 
-        var size = TemplateSizes.For(credential.Kind);
-        if (size is not { } length)
+        if (TemplateSizes.For(credential.Kind) is not { } length)
         {
             issues.Add(new EnrollmentIssue(enrollId, $"{credential} skipped: this app does not handle that template type yet."));
             return;

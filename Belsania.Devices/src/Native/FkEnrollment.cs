@@ -70,14 +70,9 @@ internal sealed class FkEnrollment : IEnrollmentNative
             return InvalidId;
         }
 
-        int priv = 0;
-        int pass = 0;
         // The buffer is filled by the native code, so the caller must size it to at least
         // TemplateBufferSize.
-        int result = _imports.GetEnrollData(handle, enroll, backupNumber, ref priv, buffer, ref pass);
-        privilege = priv;
-        password = pass;
-        return result;
+        return _imports.GetEnrollData(handle, enroll, backupNumber, ref privilege, buffer, ref password);
     }
 
     public int PutEnrollData(
