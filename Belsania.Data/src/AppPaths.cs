@@ -6,8 +6,7 @@ namespace Belsania.App.Services;
 /// the CSV archive and the log sync's <c>NumberOfLogs.cfg</c> state.
 ///
 /// The configuration (<c>Belsania.ini</c>, connection settings) lives per user
-/// under <c>AppData</c> and is not this class's business. See
-/// <c>docs/21-target-architecture.md</c> for why the two differ.
+/// under <c>AppData</c> and is not this class's business.
 /// </summary>
 /// <remarks>
 /// A framework-agnostic equivalent of the old app's <c>Services.AppPaths</c>.

@@ -17,8 +17,7 @@ using Belsania.App.Services;
 namespace Belsania.App.ViewModels;
 
 /// <summary>
-/// The HR database and cloud API connections (<c>docs/23-database-backend.md</c>,
-/// <c>docs/25-cloud.md</c>).
+/// The HR database and cloud API connections.
 /// </summary>
 public partial class SettingsViewModel : PageViewModel
 {
