@@ -19,7 +19,7 @@ public sealed class DeviceClientFactory : IDeviceClientFactory
     private readonly (INativeApi Api, IEnrollmentNative Enrollment) _fk =
         (new FkApi(), new FkEnrollment(new FkEnrollmentImports()));
     /// <summary>
-    /// FK_F21 reuses the FK enrollment logic but with its own import set.
+    /// FkF21 reuses the FK enrollment logic but with its own import set.
     /// </summary>
     private readonly (INativeApi Api, IEnrollmentNative Enrollment) _fkF21 =
         (new FkF21Api(), new FkEnrollment(new FkF21EnrollmentImports()));

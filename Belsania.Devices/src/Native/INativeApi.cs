@@ -29,6 +29,6 @@ internal interface INativeApi
     /// <summary>Checks that the device supports string IDs for logs; throws otherwise.</summary>
     void BeginLogRead(int handle);
 
-    /// <summary>Reads the next log; rc = Ok, ErrDataArrayEnd (end), or error.</summary>
+    /// <summary>Reads the next log; rc = Success, DataArrayEnd (end), or error.</summary>
     int ReadNextLog(int handle, out RawLog log);
 }
